@@ -101,12 +101,12 @@ namespace WobblyLifePlus
                 if (Rows.Count == 0) Rows.Add(new Row("The car shop opens when you are in your world.", null, null));
                 return;
             }
-            // Pages 0 to 3 map to Headwear, Top, Bottom and Outfit. Any other value also falls
-            // through to Outfit, but page 4 has already returned.
-            var type = page == 0 ? ClothingSelectionType.Headwear
+            // Pages 0 to 3 map to Hat, Top, Bottoms and Individual. Any other value also falls
+            // through to Individual, but page 4 has already returned.
+            var type = page == 0 ? ClothingSelectionType.Hat
                      : page == 1 ? ClothingSelectionType.Top
-                     : page == 2 ? ClothingSelectionType.Bottom
-                     : ClothingSelectionType.Outfit;
+                     : page == 2 ? ClothingSelectionType.Bottoms
+                     : ClothingSelectionType.Individual;
             // Counts only clothes of the chosen type, so n matches the row index in this list. For
             // example, with Top = 10, rows 8 to 24 ask for previews.
             int n = 0;

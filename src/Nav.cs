@@ -1,7 +1,7 @@
 /*
  * Holds one frame of UI input: a step direction plus confirm and back flags.
  */
-using Hawk.Networking;
+using HawkNetworking;
 using UnityEngine;
 
 namespace WobblyLifePlus
