@@ -101,9 +101,9 @@ namespace WobblyLifePlus.Tests
         {
             Start();
             Go("Sky Islands");
-            Assert.Contains("Sky Islands", Screen);
+            Label("Sky Islands");
             Do("press P");
-            Assert.DoesNotContain("Sky Islands", Screen);
+            Assert.DoesNotContain(GUI.Screen, d => d.Text == "Sky Islands");
             GravityArea zone = Isle("Sky Islands").Root.GetComponentInChildren<GravityArea>();
             Assert.Equal(new Vector3(0, -6, 0), zone.GetGravity());
             Assert.Equal(10, Traverse.Create(zone).Field("priority").GetValue<int>());
