@@ -1,5 +1,5 @@
 // Stand-in host: starts the stand-in game with the add-on loaded and plays typed commands from
-// standard input (a piped file of commands works the same).
+// standard input (a piped file of commands works the same). Frames keep to the wall clock.
 //   dotnet run --project stubs/Host [-- GAME_FOLDER]      (./game by default)
 using System;
 using System.IO;
@@ -11,6 +11,7 @@ namespace Host
         public static void Main(string[] args)
         {
             string folder = Path.GetFullPath(args.Length > 0 ? args[0] : "game");
+            World.Paced = true;
             World.Load(folder);
             World.LoadPlugins();
             World.Run(1f);

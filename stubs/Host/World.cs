@@ -141,9 +141,18 @@ namespace Host
             return manager;
         }
 
+        /// <summary>When set, frames keep to the wall clock, as a game's do; the tests leave it off.</summary>
+        public static bool Paced;
+        static readonly System.Diagnostics.Stopwatch wall = System.Diagnostics.Stopwatch.StartNew();
+
         public static void Run(float seconds)
         {
-            for (int i = Mathf.Max(1, Mathf.RoundToInt(seconds / Step)); i > 0; i--) Engine.Frame(Step);
+            for (int i = Mathf.Max(1, Mathf.RoundToInt(seconds / Step)); i > 0; i--)
+            {
+                Engine.Frame(Step);
+                double ahead = Time.unscaledTime - wall.Elapsed.TotalSeconds;
+                if (Paced && ahead > 0) System.Threading.Thread.Sleep((int)(ahead * 1000));
+            }
         }
     }
 }
