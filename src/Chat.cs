@@ -74,7 +74,7 @@ namespace WobblyLifePlus
             }
         }
 
-        public static string Escape(string s)
+        private static string Escape(string s)
         {
             var b = new StringBuilder();
             foreach (char c in s)
@@ -92,7 +92,7 @@ namespace WobblyLifePlus
         /// <summary>
         /// The text of message.content in a chat answer, unescaped, or null without one.
         /// </summary>
-        public static string Content(string json)
+        private static string Content(string json)
         {
             int m = json.IndexOf("\"message\"", StringComparison.Ordinal);
             int k = m < 0 ? -1 : json.IndexOf("\"content\"", m, StringComparison.Ordinal);

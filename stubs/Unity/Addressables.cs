@@ -12,15 +12,12 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     public struct AsyncOperationHandle<T>
     {
         internal sealed class Op
         {
             public T Result;
             public bool Done;
-            public AsyncOperationStatus Status;
             public Action<AsyncOperationHandle<T>> Completed;
             public Action Finish;
         }
@@ -28,8 +25,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal AsyncOperationHandle(Op op) { this.op = op; }
 
         public T Result => op.Result;
-        public bool IsDone => op.Done;
-        public AsyncOperationStatus Status => op.Status;
         public T WaitForCompletion() { op.Finish?.Invoke(); return op.Result; }
         public event Action<AsyncOperationHandle<T>> Completed
         {
@@ -46,7 +41,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
                 if (op.Done) return;
                 T result = work();
                 op.Result = result;
-                op.Status = result != null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
                 op.Done = true;
                 op.Completed?.Invoke(handle);
             };

@@ -25,7 +25,6 @@ namespace UnityEngine
             this.width = width; this.height = height; pixels = new Color[width * height];
         }
         public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply() { }
     }
 
@@ -40,12 +39,9 @@ namespace UnityEngine
     {
         float[] data;
         public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+            new AudioClip { name = name, samples = lengthSamples, data = new float[lengthSamples * channels] };
         public bool SetData(float[] values, int offset) { Array.Copy(values, 0, data, offset, Math.Min(values.Length, data.Length - offset)); return true; }
-        public bool GetData(float[] values, int offset) { Array.Copy(data, offset, values, 0, Math.Min(values.Length, data.Length - offset)); return true; }
     }
 
     public class AudioSource : Behaviour
@@ -80,7 +76,6 @@ namespace UnityEngine
         public void SetFloat(string name, float v) { props[name] = v; }
         public void SetColor(string name, Color c) { props[name] = c; }
         public void EnableKeyword(string k) { keywords.Add(k); }
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public class Mesh : Object { }

@@ -69,7 +69,6 @@ namespace UnityEngine
     public class GUISkin
     {
         public GUIStyle label = new GUIStyle { fontSize = 13 };
-        public GUIStyle box = new GUIStyle();
     }
 
     public static class GUI

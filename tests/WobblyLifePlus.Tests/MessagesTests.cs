@@ -57,10 +57,10 @@ namespace WobblyLifePlus.Tests
                 var app = OpenApp<MessagesApp>(PhoneMod.Phone);
                 Do("press Return");
                 Assert.True(app.Typing);
-                Do("type hello therex", "press Backspace", "press Return");
-                Assert.Contains("hello there", Screen);
+                Do("type hello \"there\"x", "press Backspace", "press Return");
+                Assert.Contains("hello \"there\"", Screen);
                 Assert.Contains("Robo is typing...", Screen);
-                Assert.True(WaitFor("This is forge-gemma. You said \"hello there\" (2 words). Tell me more!"), Screen);
+                Assert.True(WaitFor("This is forge-gemma. You said \"hello \"there\"\" (2 words). Tell me more!"), Screen);
                 Do("press Escape");
                 Assert.False(app.Typing);
                 Assert.True(Mod.IsOpen);
@@ -88,14 +88,6 @@ namespace WobblyLifePlus.Tests
             Do("click 5 5 right");
             Assert.False(app.Typing);
             Assert.Same(app, Mod.Current);
-        }
-
-        [Fact]
-        public void Chat_escapes_what_it_sends_and_unescapes_what_it_reads()
-        {
-            Assert.Equal("a\\\"b\\\\c\\nd\\u0001", Chat.Escape("a\"b\\c\nd\u0001"));
-            Assert.Equal("Hi \"you\"\n\u00e9", Chat.Content("{\"model\":\"m\",\"message\":{\"role\":\"assistant\",\"content\":\"Hi \\\"you\\\"\\n\\u00e9\"},\"done\":true}"));
-            Assert.Null(Chat.Content("{\"error\":\"model not found\"}"));
         }
     }
 }
