@@ -78,7 +78,6 @@ namespace UnityEngine
         {
             public Rect Rect;
             public string Text;
-            public int FontSize;
             public override string ToString() => Rect + " " + Text;
         }
 
@@ -89,14 +88,14 @@ namespace UnityEngine
         public static int depth { get; set; }
         public static GUISkin skin { get; set; } = new GUISkin();
 
-        static void Keep(Rect r, string text, GUIStyle style)
+        static void Keep(Rect r, string text)
         {
             if (Event.current != null && Event.current.type == EventType.Repaint && !string.IsNullOrEmpty(text) && color.a > 0.05f)
-                drawn.Add(new Drawn { Rect = r, Text = text, FontSize = style != null ? style.fontSize : 0 });
+                drawn.Add(new Drawn { Rect = r, Text = text });
         }
 
-        public static void Label(Rect r, string text, GUIStyle style) { Keep(r, text, style); }
-        public static void Box(Rect r, string text, GUIStyle style) { Keep(r, text, style); }
+        public static void Label(Rect r, string text, GUIStyle style) { Keep(r, text); }
+        public static void Box(Rect r, string text, GUIStyle style) { Keep(r, text); }
         public static void DrawTexture(Rect r, Texture image) { }
         public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend) { }
         public static void DrawTextureWithTexCoords(Rect r, Texture image, Rect texCoords) { }

@@ -47,10 +47,9 @@ namespace UnityEngine
         // ---- the host's side: what the player does before the next frame ----
         public static void SetKey(KeyCode k, bool isHeld) { if (isHeld) held.Add(k); else held.Remove(k); }
         public static void Type(string text) { typing += text; }
-        public static void MoveMouse(float x, float y) { guiMouse = new Vector2(x, y); }
         public static void Click(float x, float y, int button = 0)
         {
-            MoveMouse(x, y);
+            guiMouse = new Vector2(x, y);
             clicking[button] = true;
             queued.Add(new Event(EventType.MouseDown) { button = button });
             queued.Add(new Event(EventType.MouseUp) { button = button });
