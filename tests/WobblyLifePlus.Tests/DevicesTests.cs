@@ -60,14 +60,19 @@ namespace WobblyLifePlus.Tests
             Assert.False(Mod.IsOpen);
         }
 
+        /// <summary>Stands at a spot, places a thing there from Tablet > Build and closes the tablet.</summary>
+        void PlaceAt(string spot, string row)
+        {
+            Do("goto " + spot);
+            Pick(OpenApp<BuildApp>(PhoneMod.Tablet), row);
+            Do("wait 0.2", "press T", "wait 0.1");
+        }
+
         [Fact]
         public void Standing_at_your_PC_or_the_arcade_P_opens_it_and_a_hint_shows()
         {
             Start();
-            Do("goto 300 0 300 0");
-            OpenApp<BuildApp>(PhoneMod.Tablet);
-            Pick((BuildApp)Mod.Current, "My PC");
-            Do("wait 0.2", "press T", "wait 0.1");
+            PlaceAt("300 0 300 0", "My PC");
             Assert.Contains("Press P: use your PC", Screen);
             Do("press P");
             Assert.Equal(PhoneMod.Pc, Mod.Dev);
@@ -75,10 +80,7 @@ namespace WobblyLifePlus.Tests
             Assert.Contains("Welcome to your PC!", Screen);
             Do("wait 0.2", "press P");
 
-            Do("goto -300 0 300 0");
-            OpenApp<BuildApp>(PhoneMod.Tablet);
-            Pick((BuildApp)Mod.Current, "Arcade machine");
-            Do("wait 0.2", "press T", "wait 0.1");
+            PlaceAt("-300 0 300 0", "Arcade machine");
             Assert.Contains("Press P: play the arcade", Screen);
             Do("press P");
             Assert.Equal(PhoneMod.Arcade, Mod.Dev);
