@@ -384,6 +384,7 @@ namespace WobblyLifePlus
                 {
                     Target = p;
                     Reward = pay;
+                    Taxied = false;
                     // This start time is what Tick uses to check for an arrival that is too quick.
                     started = Time.time;
                     Mod.Notify("Jobs", "Go to " + p.Name + "!", "jobs");
@@ -411,8 +412,8 @@ namespace WobblyLifePlus
             G.AddMoney(pay);
             mod.Sfx("coin");
             mod.Notify("Jobs", "Delivered to " + Target.Name + "! +$" + pay.ToString(), "jobs");
-            // Clearing Target makes the job pay out only once, and Taxied is reset for the next
-            // job.
+            // Clearing Target makes the job pay out only once; Taxied is reset when the next job
+            // is taken.
             Target = null;
             Taxied = false;
         }

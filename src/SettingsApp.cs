@@ -19,7 +19,7 @@ namespace WobblyLifePlus
             { Chip = new Color(0.6f, 0.8f, 1f), Left = () => Mod.CycleSize(-1), Right = () => Mod.CycleSize(1) });
             Rows.Add(new Row("Sounds", Mod.SoundOn ? "ON" : "OFF", Mod.ToggleSound) { Chip = Mod.SoundOn ? new Color(0.4f, 1f, 0.5f) : new Color(0.6f, 0.6f, 0.6f) });
             Rows.Add(new Row("Phone / PC key: " + Mod.OpenKeyName));
-            Rows.Add(new Row("Tablet key: T"));
+            Rows.Add(new Row("Tablet key: " + Mod.TabletKeyName));
             Rows.Add(new Row("Version " + PhoneMod.Version));
         }
     }

@@ -167,6 +167,7 @@ namespace WobblyLifePlus
         public static void Warn(string text) { if (log != null) log.LogWarning(text); }
 
         public string OpenKeyName { get { return openKey.Value.ToString(); } }
+        public string TabletKeyName { get { return tabletKey.Value.ToString(); } }
         /// <summary>
         /// The clamp keeps the index inside Gfx.Themes even if that array is shorter than the
         /// config's allowed range of 0 to 5.
@@ -355,10 +356,10 @@ namespace WobblyLifePlus
             PhoneBlock.PlayerId = G.RewiredId();
             PhoneBlock.Active = true;
             Current = null;
-            // Seeding the last direction as down and delaying repeat by 0.6 s means a D-pad Down
-            // held to open the phone does not move the selection at once; it only repeats if still
-            // held after 0.6 s.
-            lastDirX = 0; lastDirY = 1;
+            // Seeding the last direction with the hold that opens the device (Up for the tablet,
+            // Down otherwise) and delaying repeat by 0.6 s means that hold does not move the
+            // selection at once; it only repeats if still held after 0.6 s.
+            lastDirX = 0; lastDirY = dev == 1 ? -1 : 1;
             nextRepeat = Time.unscaledTime + 0.6f;
             Sfx("tap");
             if (dev == 3 && Apps.Count > 0) { Current = Apps[0]; Apps[0].Open(); }  // arcade opens straight into the games

@@ -145,7 +145,7 @@ namespace WobblyLifePlus.Tests
         }
 
         [Fact]
-        public void Arriving_pays_once_half_when_quicker_than_8_s_and_Cancel_drops_the_job()
+        public void Arriving_pays_once_half_when_quicker_than_8_s_and_Cancel_drops_the_job_and_its_taxi_ride()
         {
             Start();
             Pick(OpenApp<JobsApp>(PhoneMod.Pc), "Package to Beach");
@@ -161,10 +161,15 @@ namespace WobblyLifePlus.Tests
             Assert.Equal(1090 + 45, Money);
 
             Pick(OpenApp<JobsApp>(PhoneMod.Pc), "Package to Space Base");
+            Pick(OpenApp<TaxiApp>(PhoneMod.Phone), "Town Hall");
             var jobs = OpenApp<JobsApp>(PhoneMod.Pc);
             Assert.Contains("Deliver to Space Base for $" + JobsApp.Reward + ". Use Taxi = only half pay!", Screen);
             Pick(jobs, "Cancel this job");
             Assert.Null(JobsApp.Target);
+
+            Pick(OpenApp<JobsApp>(PhoneMod.Pc), "Package to Space Base");
+            Do("wait 9", "goto 300 0 -300", "wait 0.1");
+            Assert.Contains("Delivered to Space Base! +$" + JobsApp.Reward, Screen);
         }
     }
 }

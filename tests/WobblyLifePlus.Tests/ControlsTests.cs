@@ -56,7 +56,7 @@ namespace WobblyLifePlus.Tests
         }
 
         [Fact]
-        public void Holding_Dpad_Down_fills_the_ring_then_opens_the_phone_and_A_and_B_work_the_home_screen()
+        public void Holding_Dpad_Down_fills_the_ring_then_opens_the_phone_and_A_and_B_work_the_home_screen_and_Up_the_tablet()
         {
             Start();
             Commands.XInputStandInSetState(0, 2, 0, 0);
@@ -77,6 +77,9 @@ namespace WobblyLifePlus.Tests
             Assert.False(Mod.IsOpen);
             Do("pad 1 up 1");
             Assert.Equal(PhoneMod.Tablet, Mod.Dev);
+            Assert.Equal(0, Mod.Ui.HomeSel);
+            Do("pad 1 a 0.1");
+            Assert.Equal("Summon", Mod.Current.Name);
         }
     }
 }

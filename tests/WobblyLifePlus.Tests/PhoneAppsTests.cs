@@ -148,13 +148,14 @@ namespace WobblyLifePlus.Tests
         }
 
         [Fact]
-        public void The_wallpaper_cycles_left_to_the_last_and_sounds_off_stops_the_tune()
+        public void The_wallpaper_cycles_left_to_the_last_and_sounds_off_stops_the_tune_and_the_keys_are_the_settings()
         {
-            Start();
+            Start("[Keys]\nTabletKey = Y\n");
             Pick(OpenApp<MusicApp>(PhoneMod.Phone), "Sunny Skip");
             Assert.True(Music.isPlaying);
             Mod.GoBack();
             var settings = OpenApp<SettingsApp>(PhoneMod.Phone);
+            Assert.Contains(settings.Rows, r => r.Label == "Tablet key: Y");
             Do("press LeftArrow");
             Assert.Equal(Gfx.Themes.Length - 1, Mod.ThemeIndex);
             Assert.Equal("Lava   < >", settings.Rows[0].Detail);
