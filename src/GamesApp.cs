@@ -216,10 +216,12 @@ namespace WobblyLifePlus
         {
             if (game == 3) // Snake
             {
-                // Turns are only allowed across the current axis, so the snake can't reverse into
-                // itself. A horizontal press wins when both arrive in the same frame.
-                if (n.Dx != 0 && dir.x == 0) dir = new Vector2(n.Dx, 0);
-                else if (n.Dy != 0 && dir.y == 0) dir = new Vector2(0, n.Dy);
+                // Turns are only allowed across the axis of the last step, so the snake can't
+                // reverse into itself even with two turns between steps. A horizontal press wins
+                // when both arrive in the same frame.
+                Vector2 last = snake[0] - snake[1];
+                if (n.Dx != 0 && last.x == 0) dir = new Vector2(n.Dx, 0);
+                else if (n.Dy != 0 && last.y == 0) dir = new Vector2(0, n.Dy);
                 if (now < stepAt) return;
                 // Step time shrinks by 0.004 s per apple down to a 0.08 s floor. For example,
                 // score 10 gives 0.13 s, and from score 23 on it stays at 0.08 s.

@@ -78,13 +78,20 @@ namespace WobblyLifePlus.Tests
         }
 
         [Fact]
-        public void A_click_on_a_game_starts_it()
+        public void A_click_on_a_game_starts_it_and_two_snake_turns_between_steps_never_reverse_it()
         {
             Start();
-            OpenApp<GamesApp>(PhoneMod.Phone);
+            GamesApp g = OpenApp<GamesApp>(PhoneMod.Phone);
             Click("Snake");
             Do("wait 0.1");
             Assert.Contains("Snake   score 0", Screen);
+            Vector2 head = Traverse.Create(g).Field("snake").GetValue<List<Vector2>>()[0];
+            Set(g, "stepAt", Time.unscaledTime + 100f);
+            Do("press UpArrow", "press LeftArrow");
+            Set(g, "stepAt", 0f);
+            Do("wait 0.05");
+            Assert.Equal(head + new Vector2(0, -1), Traverse.Create(g).Field("snake").GetValue<List<Vector2>>()[0]);
+            Assert.DoesNotContain("Score 0!", Screen);
         }
     }
 }
