@@ -54,9 +54,9 @@ namespace WobblyLifePlus
             if (fwd.sqrMagnitude < 0.01f) fwd = Vector3.forward;
             fwd.Normalize();
             spot = pc.GetCenterFeetPosition() + fwd * 1.6f;
-            // The yaw faces away from the forward direction, so the cabinet's local -z front,
-            // where the screen and controls sit, points back at the player.
-            yaw = Quaternion.LookRotation(-fwd).eulerAngles.y;            // screen faces the player
+            // The yaw keeps the forward direction, so the cabinet's local -z front, where the
+            // screen and controls sit, points back at the player.
+            yaw = Quaternion.LookRotation(fwd).eulerAngles.y;            // screen faces the player
             // Position is saved to two decimals and yaw to whole degrees, so a yaw of 123.6
             // reloads as 124.
             saved.Value = string.Format(CultureInfo.InvariantCulture, "{0:0.00},{1:0.00},{2:0.00},{3:0}", spot.Value.x, spot.Value.y, spot.Value.z, yaw);

@@ -49,10 +49,10 @@ namespace WobblyLifePlus
             Vector3 fwd = me.transform.forward; fwd.y = 0f;
             if (fwd.sqrMagnitude < 0.01f) fwd = Vector3.forward;
             fwd.Normalize();
-            // The desk goes 1.8 units ahead along the flattened facing, and yaw turns it to face
-            // back toward the player.
+            // The desk goes 1.8 units ahead along the flattened facing, and yaw keeps that facing,
+            // so the desk's local -z front, with the screen and keyboard, faces the player.
             spot = me.GetCenterFeetPosition() + fwd * 1.8f;
-            yaw = Quaternion.LookRotation(-fwd).eulerAngles.y;
+            yaw = Quaternion.LookRotation(fwd).eulerAngles.y;
             // The spot is saved with two decimals and the yaw in whole degrees, so a restored spot
             // can differ slightly from the placed one.
             saved.Value = string.Format(CultureInfo.InvariantCulture, "{0:0.00},{1:0.00},{2:0.00},{3:0}", spot.Value.x, spot.Value.y, spot.Value.z, yaw);

@@ -52,15 +52,20 @@ namespace WobblyLifePlus.Tests
             Pick(build, "Worlds portal");
             Pick(build, "My PC");
             string cfg = File.ReadAllText(ConfigFile);
-            Assert.Contains("[Arcade]\n\n## Where your arcade machine stands (x,y,z,turn). Set with Tablet > Build > Arcade machine.\nSpot = 200.00,0.00,201.60,180", cfg);
+            Assert.Contains("[Arcade]\n\n## Where your arcade machine stands (x,y,z,turn). Set with Tablet > Build > Arcade machine.\nSpot = 200.00,0.00,201.60,0", cfg);
             Assert.Contains("Spot = 200.00,0.00,204.00,0", cfg);
-            Assert.Contains("Spot = 200.00,0.00,201.80,180", cfg);
+            Assert.Contains("Spot = 200.00,0.00,201.80,0", cfg);
             Stop();
             Start();
             Assert.Equal(new Vector3(200, 0, 201.6f), GameObject.Find("PLUS Arcade").transform.position);
             Assert.Equal(new Vector3(200, 0, 204), GameObject.Find("PLUS worlds portal").transform.position);
             Assert.Equal(new Vector3(200, 0, 201.8f), GameObject.Find("PLUS My PC").transform.position);
-            Assert.Equal(180f, GameObject.Find("PLUS My PC").transform.eulerAngles.y, 3);
+            foreach (string name in new[] { "PLUS Arcade", "PLUS My PC" })
+            {
+                // The screen and controls sit on the local -z front, on the side where the player stood.
+                Vector3 stood = GameObject.Find(name).transform.InverseTransformPoint(new Vector3(200, 0, 200));
+                Assert.True(stood.z < 0, name + " turns its back");
+            }
         }
     }
 
