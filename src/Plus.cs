@@ -122,11 +122,13 @@ namespace WobblyLifePlus
             PhoneMod mod = PhoneMod.Instance; PlayerController pc = G.Me();
             if (!pc || !pc.GetPlayerCharacter()) { mod.Notify("Shop", "Load into your world first!", "shop"); return; }
             bool owned = Owns(c);
-            // Owned items are worn for free; unowned ones are paid for first and then unlocked.
+            // Owned items are worn for free; unowned ones are paid for first and then unlocked,
+            // and a refused unlock gives the money back.
             if (!owned)
             {
                 if (!Pay(c.Price, "Shop", "shop")) return;
-                try { pc.GetPlayerControllerUnlocker().UnlockClothing((System.Object)mod, c.Ref); } catch (Exception e) { PhoneMod.Warn("unlock: " + e.Message); }
+                try { pc.GetPlayerControllerUnlocker().UnlockClothing((System.Object)mod, c.Ref); }
+                catch (Exception e) { PhoneMod.Warn("unlock: " + e.Message); G.AddMoney(c.Price); mod.Notify("Shop", "The " + c.Name + " is sold out right now. Money back!", "shop"); return; }
             }
             Wear(pc, c.Ref);
             mod.Notify("Shop", (owned ? "Looking good in your " : "You bought the ") + c.Name + "!", "shop");
@@ -215,11 +217,13 @@ namespace WobblyLifePlus
             // If the unlock check throws, the pet is treated as new and charged for.
             bool had = false; try { had = pet.IsPetUnlocked(p); } catch (Exception) { }
             if (!had && !Pay(price, "Pets", "pets")) return;
+            bool unlocked = had;
             try
             {
                 // Already-unlocked pets skip both payment and unlock and are only moved into a
                 // slot.
                 if (!had) pet.UnlockPet(p.prefab);
+                unlocked = true;
                 int slot = 0;
                 // Picks the first of the three slots that is empty or already holds this pet. If
                 // all three hold other pets, slot stays 0 and that pet is replaced. Example: slot
@@ -241,6 +245,8 @@ namespace WobblyLifePlus
             catch (Exception e)
             {
                 PhoneMod.Warn("pet: " + e);
+                // A refused unlock gives the money back; an unlocked pet is not charged again.
+                if (!unlocked) G.AddMoney(price);
                 mod.Notify("Pets", "Your pet is shy. Try again in a moment!", "pets");
             }
         }
@@ -313,6 +319,9 @@ namespace WobblyLifePlus
             // only way to run it again.
             if (propsAsked) return props;
             propsAsked = true;
+            // Loads finish into the list they were started for, so a ResetProps in between
+            // leaves the new list to its own lookup.
+            List<Prop> into = props;
             try
             {
                 HashSet<string> seen = new HashSet<string>();
@@ -335,7 +344,7 @@ namespace WobblyLifePlus
                             if (!it || it.propPrefabRef == null) return;
                             // The name comes from the icon sprite when there is one, otherwise
                             // from the item itself.
-                            props.Add(new Prop { Name = Pretty(it.iconSprite ? it.iconSprite.name : it.name), Ref = it.propPrefabRef, Icon = it.iconSprite });
+                            into.Add(new Prop { Name = Pretty(it.iconSprite ? it.iconSprite.name : it.name), Ref = it.propPrefabRef, Icon = it.iconSprite });
                         };
                     }
                 }

@@ -52,6 +52,13 @@ namespace WobblyLifePlus.Tests
             Pick(Aisle("Outfits"), "Astronaut Suit");
             Assert.Equal(750, Money);
             Assert.Contains("You need $900. Do a job or play Games!", Screen);
+
+            Object.Destroy(World.Player.GetPlayerControllerUnlocker());
+            Mod.GoBack();
+            Pick(Aisle("Hats"), "Party Hat");
+            Assert.Equal(750, Money);
+            Assert.Contains("The Party Hat is sold out right now. Money back!", Screen);
+            Assert.Equal(cowboy.clothingGuid, World.Character.GetPlayerCharacterCustomize().GetClothesData().ClothingHat.clothingPrefabGUID);
         }
 
         [Fact]
@@ -123,7 +130,7 @@ namespace WobblyLifePlus.Tests
         }
 
         [Fact]
-        public void A_pet_goes_to_its_own_slot_or_the_first_free_one_or_else_the_first()
+        public void A_pet_goes_to_its_own_slot_or_the_first_free_one_or_else_the_first_and_a_refused_unlock_costs_nothing()
         {
             Start();
             World.Player.GetPlayerControllerEmployment().UpdateMoney(5000);
@@ -140,6 +147,9 @@ namespace WobblyLifePlus.Tests
             Plus.AdoptPet(cat, 600);
             Assert.Equal(cat.GetGuid(), mine.Slots[0].Value.guid);
             Assert.Equal(0, mine.ActiveSlot);
+            int before = Money;
+            Plus.AdoptPet(new PetAssetReference { petName = "Pet Ghost" }, 600);   // no prefab to unlock
+            Assert.Equal(before, Money);
         }
     }
 
