@@ -53,8 +53,9 @@ namespace WobblyLifePlus
             spot = pc.GetCenterFeetPosition() + fwd * 4f;
             yaw = Quaternion.LookRotation(fwd).eulerAngles.y;
             saved.Value = string.Format(CultureInfo.InvariantCulture, "{0:0.00},{1:0.00},{2:0.00},{3:0}", spot.Value.x, spot.Value.y, spot.Value.z, yaw);
-            // Only the ring is destroyed; Tick rebuilds it at the new spot once it is gone.
-            if ((bool)home) UnityEngine.Object.Destroy(home);   // rebuild at the new spot
+            // The ring goes with the object that holds it; Tick rebuilds both at the new spot once
+            // they are gone.
+            if ((bool)home) UnityEngine.Object.Destroy(home.transform.parent.gameObject);   // rebuild at the new spot
             return null;
         }
 

@@ -140,6 +140,7 @@ namespace WobblyLifePlus
             // below are skipped.
             if (what.Contains("v2"))
             {
+                yield return null;   // the world shot is taken at the end of this frame, before V2 opens the tablet
                 yield return StartCoroutine(V2(mod));
                 Log("test done");
                 yield break;
