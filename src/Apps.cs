@@ -18,7 +18,7 @@ namespace WobblyLifePlus
         /// <summary>
         /// One instance of shop, games, worlds, pets, garage, bank, weather, music and settings is
         /// shared across several device lists, so state such as ShopApp's page is the same on every
-        /// device that lists it. DevApps[3] gets its own separate GamesApp.
+        /// device that lists it. The arcade gets its own separate GamesApp.
         /// </summary>
         public static void Build(PhoneMod m, MessagesApp messages)
         {
@@ -32,12 +32,12 @@ namespace WobblyLifePlus
             var settings = new SettingsApp(m);
 
             var bank = new BankApp(m);
-            m.DevApps[0].AddRange(new App[] { shop, games, worlds, pets, new TaxiApp(m), garage, bank, weather,
+            m.DevApps[PhoneMod.Phone].AddRange(new App[] { shop, games, worlds, pets, new TaxiApp(m), garage, bank, weather,
                                               new SelfieApp(m), messages, music, settings });
-            m.DevApps[1].AddRange(new App[] { new SummonApp(m), new BuildApp(m), new ToolsApp(m),
+            m.DevApps[PhoneMod.Tablet].AddRange(new App[] { new SummonApp(m), new BuildApp(m), new ToolsApp(m),
                                               worlds, garage, pets, games, weather, music, settings });
-            m.DevApps[3].Add(new GamesApp(m));
-            m.DevApps[2].AddRange(new App[] { shop, new JobsApp(m), games, worlds, bank, pets,
+            m.DevApps[PhoneMod.Arcade].Add(new GamesApp(m));
+            m.DevApps[PhoneMod.Pc].AddRange(new App[] { shop, new JobsApp(m), games, worlds, bank, pets,
                                               messages, music, settings });
         }
     }

@@ -116,34 +116,34 @@ namespace WobblyLifePlus
             float sw = UnityEngine.Screen.width, sh = UnityEngine.Screen.height;
             float sp = mod.SizeScale;
 
-            // Any nonzero Dev takes the wide-screen path; Dev 2 is given the cab proportions and
-            // offsets here.
-            if (mod.Dev != 0)
+            // Every device but the phone takes the wide-screen path; the PC is given the monitor
+            // proportions and offsets here.
+            if (mod.Dev != PhoneMod.Phone)
             {
                 // big game monitor. resize by EDITING this ratio and nothing else,
                 // so the width can never end up out of proportion
-                bool cab = mod.Dev == 2;
+                bool monitor = mod.Dev == PhoneMod.Pc;
 
-                // Width-to-height ratio: 1.75 for Dev 2, 1.25 for Dev 3 and 1.5 otherwise. Example
-                // with a 1920x1080 screen, SizeScale 1 and Dev 2: h = min(842.4, 972) = 842.4, w =
-                // 1474.2, which fits under 0.94 of the width, so U = 4.212.
-                float monW = cab ? 1.75f : (mod.Dev == 3 ? 1.25f : 1.5f);
-                float h = Mathf.Min(sh * (cab ? 0.78f : 0.76f) * Mathf.Min(sp, 1.1f), sh * 0.9f);
-                float w = h * monW;
+                // Width-to-height ratio: 1.75 for the PC, 1.25 for the arcade and 1.5 otherwise.
+                // Example with a 1920x1080 screen, SizeScale 1 and the PC: h = min(842.4, 972) =
+                // 842.4, w = 1474.2, which fits under 0.94 of the width, so U = 4.212.
+                float aspect = monitor ? 1.75f : (mod.Dev == PhoneMod.Arcade ? 1.25f : 1.5f);
+                float h = Mathf.Min(sh * (monitor ? 0.78f : 0.76f) * Mathf.Min(sp, 1.1f), sh * 0.9f);
+                float w = h * aspect;
                 // When the screen is too narrow, the width is capped and the height is taken back
                 // from the ratio, so the shape is kept.
-                if (w > sw * 0.94f) { w = sw * 0.94f; h = w / monW; }
+                if (w > sw * 0.94f) { w = sw * 0.94f; h = w / aspect; }
 
                 U = h / 200f;
 
                 // Ease(0) = 0 puts the device 18% of its height below center, and it rises into
                 // place as Anim reaches 1.
                 float lift = (1f - Ease(Anim)) * h * 0.18f;
-                Phone = new Rect((sw - w) / 2f, (sh - h) / 2f + lift - (cab ? h * 0.05f : 0f), w, h);
+                Phone = new Rect((sw - w) / 2f, (sh - h) / 2f + lift - (monitor ? h * 0.05f : 0f), w, h);
 
-                float sb = (cab ? 2.4f : 4.2f) * U;
+                float sb = (monitor ? 2.4f : 4.2f) * U;
                 // The screen is inset by the same border on all four sides, which is thinner for
-                // Dev 2.
+                // the PC.
                 Screen = new Rect(Phone.x + sb, Phone.y + sb, Phone.width - sb * 2f, Phone.height - sb * 2f);
                 return;
             }
@@ -292,7 +292,7 @@ namespace WobblyLifePlus
                 }
                 // The label size is divided by U because Text multiplies by U again, so the font
                 // comes out at about half the ring radius in pixels whenever U is at least 1.
-                Text(new Rect(c.x - r, c.y - r * 0.4f, r * 2f, r * 0.8f), mod.HoldWhich == 1 ? "Tablet" : (PlusPc.Near() ? "PC" : PlusArcade.Near() ? "Arcade" : "Phone"),
+                Text(new Rect(c.x - r, c.y - r * 0.4f, r * 2f, r * 0.8f), mod.HoldWhich == PhoneMod.Tablet ? "Tablet" : (PlusPc.Near() ? "PC" : PlusArcade.Near() ? "Arcade" : "Phone"),
                     0f + r * 0.5f / Mathf.Max(U, 1f), Color.white, TextAnchor.MiddleCenter, true, false);
             }
 
@@ -310,15 +310,15 @@ namespace WobblyLifePlus
 
             Rect p = Phone;
 
-            if (mod.Dev == 2)
+            if (mod.Dev == PhoneMod.Pc)
             {
                 DrawMonitor(p);
             }
-            else if (mod.Dev == 1)
+            else if (mod.Dev == PhoneMod.Tablet)
             {
                 DrawTabletBody(p);
             }
-            else if (mod.Dev == 3)
+            else if (mod.Dev == PhoneMod.Arcade)
             {
                 DrawCabinet(p);
             }
@@ -341,28 +341,28 @@ namespace WobblyLifePlus
             }
 
             // Non-phone devices shift the theme by Dev times 2, wrapping around. Example:
-            // ThemeIndex 1, Dev 2 and 5 themes gives (1 + 4) % 5 = 0.
-            Gfx.Tex(Screen, Gfx.Wallpaper(mod.Dev == 0 ? mod.ThemeIndex : (mod.ThemeIndex + mod.Dev * 2) % Gfx.Themes.Length), 1f);
+            // ThemeIndex 1, Dev 2 (the PC) and 6 themes gives (1 + 4) % 6 = 5.
+            Gfx.Tex(Screen, Gfx.Wallpaper(mod.Dev == PhoneMod.Phone ? mod.ThemeIndex : (mod.ThemeIndex + mod.Dev * 2) % Gfx.Themes.Length), 1f);
             App app = mod.Current;
             // Inside an app the wallpaper is dimmed so rows and text stay readable over it.
-            if (app != null) Gfx.Panel(Screen, new Color(0f, 0f, 0.05f, 0.42f), (mod.Dev == 0 ? 9f : 3f) * U);
+            if (app != null) Gfx.Panel(Screen, new Color(0f, 0f, 0.05f, 0.42f), (mod.Dev == PhoneMod.Phone ? 9f : 3f) * U);
 
-            if (mod.Dev == 2) DrawTaskbar(); else DrawStatusBar();
+            if (mod.Dev == PhoneMod.Pc) DrawTaskbar(); else DrawStatusBar();
 
-            // Content sits above the taskbar for Dev 2, and between the status bar and the bottom
+            // Content sits above the taskbar for the PC, and between the status bar and the bottom
             // bar otherwise.
-            Rect content = mod.Dev == 2
+            Rect content = mod.Dev == PhoneMod.Pc
                 ? new Rect(Screen.x + 4f * U, Screen.y + 4f * U, Screen.width - 8f * U, Screen.height - 4f * U - 17f * U)
                 : new Rect(Screen.x + 3.2f * U, Screen.y + 10f * U, Screen.width - 6.4f * U, Screen.height - 10f * U - 11f * U);
 
-            if (app != null && mod.Dev != 0)
+            if (app != null && mod.Dev != PhoneMod.Phone)
             {
                 // an app gets the middle of the screen, with margins to frame it
                 float aw = Mathf.Min(content.width, 150f * U);
                 // An app on a wide device is at most 150 units wide and centered horizontally. The
                 // phone keeps the full content width.
                 content = new Rect(content.center.x - aw / 2f, content.y, aw, content.height);
-                if (mod.Dev == 2)
+                if (mod.Dev == PhoneMod.Pc)
                 {
                     Gfx.Panel(new Rect(content.x - 2f * U, content.y - 1f * U, content.width + 4f * U, content.height + 2f * U),
                         new Color(0.1f, 0.1f, 0.18f, 0.92f), 3f * U);
@@ -500,7 +500,7 @@ namespace WobblyLifePlus
         {
             Color ink = Color.white;
 
-            if (mod.Dev == 2)
+            if (mod.Dev == PhoneMod.Pc)
             {
                 // it's a desktop, there's nowhere to have come back to
                 Text(new Rect(area.x, area.y, area.width, 15f * U), "Welcome to your PC!", 7f, ink, TextAnchor.MiddleCenter, true);
@@ -518,13 +518,13 @@ namespace WobblyLifePlus
             List<App> apps = mod.Apps;
             // The phone always uses 4 columns; other devices fit one per 30 units, clamped to
             // 4..8. Example: a 150-unit wide area gives 5.
-            int cols = mod.Dev == 0 ? 4 : Mathf.Clamp(Mathf.FloorToInt(area.width / (30f * U)), 4, 8);
+            int cols = mod.Dev == PhoneMod.Phone ? 4 : Mathf.Clamp(Mathf.FloorToInt(area.width / (30f * U)), 4, 8);
             // Stored here so that HomeNav moves vertically by the same row width that was last
             // drawn.
             HomeCols = cols;
             float cell = area.width / cols;
             float tile = 17f * U;
-            float top = area.y + (mod.Dev == 0 ? 30f : 26f) * U;
+            float top = area.y + (mod.Dev == PhoneMod.Phone ? 30f : 26f) * U;
             float rowH = 30f * U;
 
             Event e = Event.current;

@@ -114,7 +114,7 @@ namespace WobblyLifePlus
                 cool = Time.time + 4f;
                 // The device is opened even if no WorldsApp is found, in which case no app is
                 // opened.
-                mod.OpenDevice(0); App wa = mod.Apps.Find(a => a is WorldsApp); if (wa != null) mod.OpenApp(wa);
+                mod.OpenDevice(PhoneMod.Phone); App wa = mod.Apps.Find(a => a is WorldsApp); if (wa != null) mod.OpenApp(wa);
                 mod.Sfx("whoosh");
             }
         }

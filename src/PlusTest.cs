@@ -175,7 +175,7 @@ namespace WobblyLifePlus
             Log("props found " + Plus.Props().Count);
 
             // the coin game, playing for a second
-            mod.OpenDevice(0);
+            mod.OpenDevice(PhoneMod.Phone);
             // Find returns null when no app is a GamesApp; the calls below assume one exists.
             var games = mod.Apps.Find(a => a is GamesApp);
             mod.OpenApp(games);
@@ -261,7 +261,7 @@ namespace WobblyLifePlus
             // trip.
             var c = G.Char();
             // the tablet's first app
-            mod.OpenDevice(1);
+            mod.OpenDevice(PhoneMod.Tablet);
             var pm = mod.Apps[0];
             mod.OpenApp(pm);
             // Thirty frames plus two real seconds pass before the tablet shot.
@@ -291,7 +291,7 @@ namespace WobblyLifePlus
             Log("near arcade " + PlusArcade.Near());
             yield return StartCoroutine(Shot2("62-arcade-machine"));
             // the phone's new arcade tab
-            mod.OpenDevice(3);
+            mod.OpenDevice(PhoneMod.Arcade);
             yield return new WaitForSecondsRealtime(2f);
             yield return StartCoroutine(Shot2("63-arcade-list"));
             var ar = mod.Apps[0];

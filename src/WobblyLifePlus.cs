@@ -334,7 +334,7 @@ namespace WobblyLifePlus
 
         #region open / close
 
-        public void OpenPhone() { OpenDevice(0); }
+        public void OpenPhone() { OpenDevice(Phone); }
         public static readonly string[] DevNames = { "Phone", "Tablet", "PC", "Arcade" };
 
         public void OpenDevice(int dev)             // 0 phone, 1 tablet, 2 pc, 3 arcade
@@ -359,10 +359,10 @@ namespace WobblyLifePlus
             // Seeding the last direction with the hold that opens the device (Up for the tablet,
             // Down otherwise) and delaying repeat by 0.6 s means that hold does not move the
             // selection at once; it only repeats if still held after 0.6 s.
-            lastDirX = 0; lastDirY = dev == 1 ? -1 : 1;
+            lastDirX = 0; lastDirY = dev == Tablet ? -1 : 1;
             nextRepeat = Time.unscaledTime + 0.6f;
             Sfx("tap");
-            if (dev == 3 && Apps.Count > 0) { Current = Apps[0]; Apps[0].Open(); }  // arcade opens straight into the games
+            if (dev == Arcade && Apps.Count > 0) { Current = Apps[0]; Apps[0].Open(); }  // arcade opens straight into the games
             Info(DevNames[dev] + " opened (blocking Rewired player " + PhoneBlock.PlayerId + ").");
         }
 
@@ -385,7 +385,7 @@ namespace WobblyLifePlus
             if (Current == null) { Close(); return; }
             // When OnBack returns true, the app has handled back itself and stays current.
             if (Current.OnBack()) return;                   // app keeps its own (e.g. album back to chat)
-            if (Dev == 3) { Close(); return; }               // the arcade's OS swipe-back: out to the game
+            if (Dev == Arcade) { Close(); return; }               // the arcade's OS swipe-back: out to the game
             Current = null;
             Tap();
         }
@@ -435,9 +435,9 @@ namespace WobblyLifePlus
                     // Proximity decides which device the phone key opens: the PC is checked before
                     // the arcade, and the phone is the default; the tablet key and the Up hold
                     // always give the tablet.
-                    if (K.Down(openKey.Value) || holdDev == 0)
-                        OpenDevice(PlusPc.Near() ? 2 : (PlusArcade.Near() ? 3 : 0));
-                    else if (K.Down(tabletKey.Value) || holdDev == 1) OpenDevice(1);
+                    if (K.Down(openKey.Value) || holdDev == Phone)
+                        OpenDevice(PlusPc.Near() ? Pc : (PlusArcade.Near() ? Arcade : Phone));
+                    else if (K.Down(tabletKey.Value) || holdDev == Tablet) OpenDevice(Tablet);
                     return;
                 }
 
@@ -523,8 +523,8 @@ namespace WobblyLifePlus
                 bool up = pads.Held(id, 1);
                 bool down = pads.Held(id, 2);
                 if (left || right) continue;                  // sideways presses don't count
-                if (down && !up) pressed = 0;                 // down alone: phone
-                else if (up && !down) pressed = 1;            // up alone: tablet
+                if (down && !up) pressed = Phone;                 // down alone: phone
+                else if (up && !down) pressed = Tablet;            // up alone: tablet
             }
             // Releasing the D-pad, or switching between up and down mid-hold, resets the ring; on
             // a switch it then restarts for the new direction.
