@@ -332,7 +332,7 @@ namespace WobblyLifePlus
             // once the spawn reports back.
             NetworkPrefab.SpawnNetworkPrefab(ride.Ref.prefab,
                 delegate (HawkNetworkBehaviour x) { if (x) lastVehicle = x.gameObject; },
-                pos, rotation, (HawkConnection)null, true, false, false, true);
+                pos, rotation, null, true, false, false, true);
             return null;
         }
         static GameObject lastVehicle;

@@ -293,7 +293,7 @@ namespace WobblyLifePlus
                 // The label size is divided by U because Text multiplies by U again, so the font
                 // comes out at about half the ring radius in pixels whenever U is at least 1.
                 Text(new Rect(c.x - r, c.y - r * 0.4f, r * 2f, r * 0.8f), mod.HoldWhich == PhoneMod.Tablet ? "Tablet" : (PlusPc.Near() ? "PC" : PlusArcade.Near() ? "Arcade" : "Phone"),
-                    0f + r * 0.5f / Mathf.Max(U, 1f), Color.white, TextAnchor.MiddleCenter, true, false);
+                    r * 0.5f / Mathf.Max(U, 1f), Color.white, TextAnchor.MiddleCenter, true, false);
             }
 
             DrawBanners();
@@ -766,7 +766,7 @@ namespace WobblyLifePlus
                     float drop = (1f - Ease(show)) * -8f * U;
                     // The 14-pixel margins are fixed pixels, while the width and spacing still
                     // scale with U.
-                    r = new Rect(UnityEngine.Screen.width - w - 14f, (14f) + i * 12.5f * U + drop, w, 11f * U);
+                    r = new Rect(UnityEngine.Screen.width - w - 14f, 14f + i * 12.5f * U + drop, w, 11f * U);
                 }
 
                 Color prev = GUI.color;

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using HarmonyLib;
-using HawkNetworking;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -36,7 +35,7 @@ namespace WobblyLifePlus
         {
             // Failures are only logged, so callers cannot tell whether saving worked; BuyRide's
             // refund, for one, never runs because of a save error.
-            try { if (SaveGameManager.InstanceExists) ((SaveGameManager)SaveGameManager.Instance).SaveAll(); }
+            try { if (SaveGameManager.InstanceExists) SaveGameManager.Instance.SaveAll(); }
             catch (Exception e) { PhoneMod.Warn("save: " + e.Message); }
         }
 
@@ -107,7 +106,7 @@ namespace WobblyLifePlus
             c.Asked = true;
             // The sprite's name replaces the placeholder only when it is longer than two
             // characters.
-            try { if (c.Ref.clothingIcon != null) c.Ref.clothingIcon.Load((Action<Sprite>)(s => { if (s) { c.Icon = s; if (s.name.Length > 2) c.Name = Pretty(s.name); } })); }
+            try { if (c.Ref.clothingIcon != null) c.Ref.clothingIcon.Load(s => { if (s) { c.Icon = s; if (s.name.Length > 2) c.Name = Pretty(s.name); } }); }
             catch (Exception) { }
         }
         public static bool Owns(Cloth c)
@@ -127,7 +126,7 @@ namespace WobblyLifePlus
             if (!owned)
             {
                 if (!Pay(c.Price, "Shop", "shop")) return;
-                try { pc.GetPlayerControllerUnlocker().UnlockClothing((System.Object)mod, c.Ref); }
+                try { pc.GetPlayerControllerUnlocker().UnlockClothing(mod, c.Ref); }
                 catch (Exception e) { PhoneMod.Warn("unlock: " + e.Message); G.AddMoney(c.Price); mod.Notify("Shop", "The " + c.Name + " is sold out right now. Money back!", "shop"); return; }
             }
             Wear(pc, c.Ref);
@@ -230,7 +229,7 @@ namespace WobblyLifePlus
                 // 0 holds another pet and slot 1 is empty, so slot becomes 1.
                 for (int i = 0; i < 3; i++)
                 {
-                    System.Nullable<PetData> d = pet.GetPetInSlot(i);
+                    PetData? d = pet.GetPetInSlot(i);
                     if (!d.HasValue || d.Value.guid == p.GetGuid()) { slot = i; break; }
                 }
                 string n = PetName(p);
@@ -275,7 +274,7 @@ namespace WobblyLifePlus
             Vector3 at = InFront(2.5f, 1.2f);
             // The callback dresses the spawned person after the network spawn finishes; a spawn
             // that yields no behaviour is ignored.
-            NetworkPrefab.SpawnNetworkPrefab(prefab.gameObject, (Action<HawkNetworkBehaviour>)(x =>
+            NetworkPrefab.SpawnNetworkPrefab(prefab.gameObject, x =>
             {
                 if (!x) return;
                 try
@@ -284,7 +283,7 @@ namespace WobblyLifePlus
                     if (cc) cc.SetClothesData(RandomOutfit());
                 }
                 catch (Exception e) { PhoneMod.Warn("npc clothes: " + e.Message); }
-            }), at, Quaternion.identity, (HawkConnection)null, true, false, false, true);
+            }, at, Quaternion.identity, null, true, false, false, true);
             return null;
         }
         private static PlayerClothesData RandomOutfit()
@@ -334,7 +333,7 @@ namespace WobblyLifePlus
                     {
                         // Runtime keys remove duplicates of items that several shops share.
                         if (arr == null || !arr.RuntimeKeyIsValid() || !seen.Add(arr.RuntimeKey.ToString())) continue;
-                        AsyncOperationHandle<ShopPropItem> op = Addressables.LoadAssetAsync<ShopPropItem>((object)arr);
+                        AsyncOperationHandle<ShopPropItem> op = Addressables.LoadAssetAsync<ShopPropItem>(arr);
                         // Entries are added as each async load completes. The returned list
                         // therefore starts empty and grows afterwards, in completion order rather
                         // than catalogue order.
@@ -364,7 +363,7 @@ namespace WobblyLifePlus
         {
             // Returns a message on refusal and null once the spawn is requested.
             if (!G.IsHost()) return "Only the host can summon things.";
-            NetworkPrefab.SpawnNetworkPrefab(p.Ref, (Action<HawkNetworkBehaviour>)null, InFront(2.5f, 1.5f), Quaternion.identity, (HawkConnection)null, true, true, false, true);
+            NetworkPrefab.SpawnNetworkPrefab(p.Ref, null, InFront(2.5f, 1.5f), Quaternion.identity, null, true, true, false, true);
             return null;
         }
     }

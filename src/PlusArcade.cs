@@ -43,7 +43,7 @@ namespace WobblyLifePlus
             if (!spot.HasValue || PlusWorld.Away) return false;
             PlayerCharacter pc = G.Char();
             // 7.84 is 2.8 squared, so no square root is needed.
-            return (bool)pc && (pc.GetCenterFeetPosition() - spot.Value).sqrMagnitude < 7.84f;
+            return pc && (pc.GetCenterFeetPosition() - spot.Value).sqrMagnitude < 7.84f;
         }
 
         public static string PlaceHere()
@@ -62,7 +62,7 @@ namespace WobblyLifePlus
             saved.Value = string.Format(CultureInfo.InvariantCulture, "{0:0.00},{1:0.00},{2:0.00},{3:0}", spot.Value.x, spot.Value.y, spot.Value.z, yaw);
             // The old cabinet is only destroyed here; a later Tick sees it gone and builds a new
             // one at the new spot.
-            if ((bool)cab) UnityEngine.Object.Destroy(cab);
+            if (cab) UnityEngine.Object.Destroy(cab);
             return null;
         }
 
@@ -70,7 +70,7 @@ namespace WobblyLifePlus
         {
             // Returns early while a cabinet already exists, so the parts are built once per
             // cabinet.
-            if (!spot.HasValue || (bool)cab || (bool)(UnityEngine.Object)G.Char() == false || PlusWorld.Away) return;
+            if (!spot.HasValue || cab || !G.Char() || PlusWorld.Away) return;
             cab = new GameObject("PLUS Arcade");
             cab.transform.position = spot.Value; cab.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
             Transform t = cab.transform;

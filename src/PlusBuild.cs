@@ -33,7 +33,7 @@ namespace WobblyLifePlus
         /// Destroyed objects compare false under Unity's bool conversion, so anything removed
         /// elsewhere drops out before counting.
         /// </summary>
-        public static int Count { get { built.RemoveAll(g => !(bool)g); return built.Count; } }
+        public static int Count { get { built.RemoveAll(g => !g); return built.Count; } }
 
         // A structural part, placed just ahead of the player. Returns an error string or null.
         public static string Place(int what, Color col)
@@ -197,7 +197,7 @@ namespace WobblyLifePlus
         {
             // Destroying a root also takes its children with it, including trampolines, toys and
             // anything added through Track.
-            foreach (GameObject g in built) if ((bool)g) UnityEngine.Object.Destroy(g);
+            foreach (GameObject g in built) if (g) UnityEngine.Object.Destroy(g);
             built.Clear();
             pads.Clear();
         }
@@ -211,7 +211,7 @@ namespace WobblyLifePlus
             if (pads.Count == 0 || Time.time < nextPad) return;
             PlayerCharacter pc = G.Char(); if (!pc) return;
             Vector3 p = pc.GetCenterFeetPosition();
-            pads.RemoveAll(t => !(bool)t);
+            pads.RemoveAll(t => !t);
             foreach (Transform t in pads)
             {
                 // Local (0, 0.6, 1) is the top centre of the trampoline disc, which is centred at

@@ -29,10 +29,10 @@ namespace WobblyLifePlus
         {
             saved = cfg.Bind("Portal", "Spot", "", "Where your worlds portal stands (x,y,z,turn). Set with Tablet > Build > Worlds portal.");
             string[] p = (saved.Value ?? "").Split(',');
-            if (p.Length == 4 && float.TryParse(p[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float x)
-             && float.TryParse(p[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float y)
-             && float.TryParse(p[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float z)
-             && float.TryParse(p[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float turn))
+            if (p.Length == 4 && float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+             && float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y)
+             && float.TryParse(p[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float z)
+             && float.TryParse(p[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float turn))
             {
                 spot = new Vector3(x, y, z);
                 yaw = turn;
@@ -55,7 +55,7 @@ namespace WobblyLifePlus
             saved.Value = string.Format(CultureInfo.InvariantCulture, "{0:0.00},{1:0.00},{2:0.00},{3:0}", spot.Value.x, spot.Value.y, spot.Value.z, yaw);
             // The ring goes with the object that holds it; Tick rebuilds both at the new spot once
             // they are gone.
-            if ((bool)home) UnityEngine.Object.Destroy(home.transform.parent.gameObject);   // rebuild at the new spot
+            if (home) UnityEngine.Object.Destroy(home.transform.parent.gameObject);   // rebuild at the new spot
             return null;
         }
 
@@ -81,7 +81,7 @@ namespace WobblyLifePlus
         }
         private static bool Inside(GameObject ring, Vector3 p)
         {
-            if (!(bool)ring) return false;
+            if (!ring) return false;
             Vector3 lp = ring.transform.InverseTransformPoint(p);
             // The test uses the ring's local space: 1.6 to either side, 1.2 in front or behind,
             // and from 1 below to 4 above the base.
@@ -93,7 +93,7 @@ namespace WobblyLifePlus
             PlayerCharacter pc = G.Char(); if (!pc) return;
             // The home ring goes up before the cooldown check, so it reappears even during a
             // cooldown or while the phone is open.
-            if (spot.HasValue && !(bool)home && !PlusWorld.Away)
+            if (spot.HasValue && !home && !PlusWorld.Away)
                 home = Ring(new GameObject("PLUS worlds portal") { transform = { position = spot.Value, rotation = Quaternion.Euler(0, yaw, 0) } }.transform, Vector3.zero, new Color(0.75f, 0.45f, 1f));
             if (Time.time < cool || mod.IsOpen) return;
             // The test point is one unit above the feet, roughly the body's middle.
