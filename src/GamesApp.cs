@@ -1,10 +1,10 @@
 /*
  * Runs a game picker and six mini-games inside the phone, all sharing one set of state fields that
  * Start resets for the chosen game. Each frame, Tick advances that game from the Nav input and
- * unscaled time, and hands Snake, Car Dodge and Whack-a-Wobbly to TickNew. Draw and DrawNew then
- * render the same fields with IMGUI. A run ends by its timer, by a crash or by Back, and every
- * route goes through Finish, which pays the score times a per-game rate, capped at 250. The over
- * flag stops a finished run from paying twice until Start begins a new one.
+ * unscaled time, and hands Snake, Car Dodge and Whack-a-Wobbly to TickSnakeDodgeWhack. Draw and
+ * DrawSnakeDodgeWhack then render the same fields with IMGUI. A run ends by its timer, by a crash
+ * or by Back, and every route goes through Finish, which pays the score times a per-game rate,
+ * capped at 250. The over flag stops a finished run from paying twice until Start begins a new one.
  */
 using System;
 using System.Collections.Generic;
@@ -137,7 +137,7 @@ namespace WobblyLifePlus
             if (over) { if (n.Ok) Start(game); return; }
             if (now > endAt) { Finish(); return; }
 
-            if (game >= 3) { TickNew(n, now, dt); return; }
+            if (game >= 3) { TickSnakeDodgeWhack(n, now, dt); return; }
 
             if (game == 0) // Coin Catch — catch the coin under you
             {
@@ -212,7 +212,7 @@ namespace WobblyLifePlus
         }
 
         // Snake, Car Dodge and Whack-a-Wobbly.
-        private void TickNew(Nav n, float now, float dt)
+        private void TickSnakeDodgeWhack(Nav n, float now, float dt)
         {
             if (game == 3) // Snake
             {
@@ -293,7 +293,7 @@ namespace WobblyLifePlus
             }
         }
 
-        private void DrawNew(PhoneUi ui, Rect f)
+        private void DrawSnakeDodgeWhack(PhoneUi ui, Rect f)
         {
             float U = ui.U;
             if (game == 3) // Snake: grid of cells
@@ -301,16 +301,16 @@ namespace WobblyLifePlus
                 // Uses the largest square cell that fits 16x12 cells in the frame, and centres the
                 // grid.
                 float cs = Mathf.Min(f.width / 16, f.height / 12);
-                Rect g3 = new Rect(f.center.x - cs * 8, f.center.y - cs * 6, cs * 16, cs * 12);
-                Gfx.Fill(g3, new Color(0.1f, 0.25f, 0.12f));
+                Rect grid = new Rect(f.center.x - cs * 8, f.center.y - cs * 6, cs * 16, cs * 12);
+                Gfx.Fill(grid, new Color(0.1f, 0.25f, 0.12f));
                 GUI.color = new Color(1, 0.25f, 0.25f);
-                GUI.DrawTexture(new Rect(g3.x + apple.x * cs, g3.y + apple.y * cs, cs, cs), Gfx.Disc);
+                GUI.DrawTexture(new Rect(grid.x + apple.x * cs, grid.y + apple.y * cs, cs, cs), Gfx.Disc);
                 for (int i = 0; i < snake.Count; i++)
                 {
                     GUI.color = i == 0 ? new Color(1, 0.9f, 0.3f) : new Color(0.4f, 0.95f, 0.4f);
                     // Each cell is inset one pixel on every side so the segments read as separate
                     // blocks. The head is drawn yellow.
-                    GUI.DrawTexture(new Rect(g3.x + snake[i].x * cs + 1, g3.y + snake[i].y * cs + 1, cs - 2, cs - 2), Gfx.White);
+                    GUI.DrawTexture(new Rect(grid.x + snake[i].x * cs + 1, grid.y + snake[i].y * cs + 1, cs - 2, cs - 2), Gfx.White);
                 }
                 GUI.color = Color.white;
             }
@@ -379,7 +379,7 @@ namespace WobblyLifePlus
             // A countdown appears only for the 30-second games: Coin Catch, Color Tap and
             // Whack-a-Wobbly.
             ui.Text(new Rect(a.x, a.y, a.width, 6 * U), Names[game] + "   score " + score + (game == 0 || game == 2 || game == 5 ? "   " + Mathf.Max(0, Mathf.CeilToInt(endAt - Time.unscaledTime)) + "s" : ""), 3.4f, Color.white, TextAnchor.MiddleLeft, true);
-            if (game >= 3) DrawNew(ui, f);
+            if (game >= 3) DrawSnakeDodgeWhack(ui, f);
             else if (game == 0)
             {
                 float laneW = f.width / 5;

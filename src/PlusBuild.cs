@@ -172,7 +172,7 @@ namespace WobblyLifePlus
             o.transform.localPosition = local;
             o.transform.localScale = scale;
             o.GetComponent<Renderer>().sharedMaterial = PlusWorld.Mat(col, false);
-            Collider col2 = o.GetComponent<Collider>();
+            Collider collider = o.GetComponent<Collider>();
             // The requested bounciness only chooses a tier, and the tier sets the real value:
             // above 0.7 gives 0.9 (beach ball 0.85), above 0.3 gives 0.5 (giant ball 0.5),
             // anything else gives 0.05 (dominoes 0).
@@ -185,7 +185,7 @@ namespace WobblyLifePlus
                     bounceCombine = PhysicMaterialCombine.Maximum,
                     dynamicFriction = 0.4f, staticFriction = 0.5f
                 };
-            col2.sharedMaterial = bounce[tier];
+            collider.sharedMaterial = bounce[tier];
             Rigidbody rb = o.AddComponent<Rigidbody>();
             rb.mass = mass;
             // Interpolation smooths the rendered motion between physics steps.

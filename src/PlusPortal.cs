@@ -100,8 +100,8 @@ namespace WobblyLifePlus
             Vector3 p = pc.GetCenterFeetPosition() + Vector3.up;
             if (PlusWorld.Away)
             {
-                PlusIsle iw = PlusWorld.Here;
-                if ((p - iw.HomePortal).sqrMagnitude < 2.2f * 2.2f)
+                PlusIsle isle = PlusWorld.Here;
+                if ((p - isle.HomePortal).sqrMagnitude < 2.2f * 2.2f)
                 {
                     // The cooldown starts before GoHome is called, so a failed trip also waits 3
                     // seconds; the feedback plays only when GoHome returns null.
@@ -114,7 +114,7 @@ namespace WobblyLifePlus
                 cool = Time.time + 4f;
                 // The device is opened even if no WorldsApp is found, in which case no app is
                 // opened.
-                mod.OpenDevice(PhoneMod.Phone); App wa = mod.Apps.Find(a => a is WorldsApp); if (wa != null) mod.OpenApp(wa);
+                mod.OpenDevice(PhoneMod.Phone); App worlds = mod.Apps.Find(a => a is WorldsApp); if (worlds != null) mod.OpenApp(worlds);
                 mod.Sfx("whoosh");
             }
         }

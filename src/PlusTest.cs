@@ -191,8 +191,8 @@ namespace WobblyLifePlus
             {
                 // A null result is logged as "ok" and any other string as it is; the later
                 // placement, summon and travel calls are logged the same way.
-                string b1 = PlusBuild.Place(5, new Color(1f, 0.4f, 0.7f));
-                Log("build trampoline: " + (b1 ?? "ok"));
+                string trampoline = PlusBuild.Place(5, new Color(1f, 0.4f, 0.7f));
+                Log("build trampoline: " + (trampoline ?? "ok"));
                 yield return new WaitForSecondsRealtime(0.5f);
                 var pc = G.Char();
                 // Lifts the character 0.2 units and turns it 120 degrees about Y before PlaceHere,
@@ -247,7 +247,7 @@ namespace WobblyLifePlus
         /// Takes the shot, then waits three frames; callers yield on this, so they move on only
         /// after those frames.
         /// </summary>
-        private IEnumerator Shot2(string n)
+        private IEnumerator ShotThenWait(string n)
         {
             Shot(n);
             yield return null;
@@ -262,12 +262,12 @@ namespace WobblyLifePlus
             var c = G.Char();
             // the tablet's first app
             mod.OpenDevice(PhoneMod.Tablet);
-            var pm = mod.Apps[0];
-            mod.OpenApp(pm);
+            var first = mod.Apps[0];
+            mod.OpenApp(first);
             // Thirty frames plus two real seconds pass before the tablet shot.
             for (int i = 0; i < 30; i++) yield return null;
             yield return new WaitForSecondsRealtime(2f);
-            yield return StartCoroutine(Shot2("60-tablet-summon"));
+            yield return StartCoroutine(ShotThenWait("60-tablet-summon"));
 
             // build toys
             mod.Close();
@@ -278,7 +278,7 @@ namespace WobblyLifePlus
             // item 3: a crowd of npcs
             Log("crowd: " + (Plus.SummonNpc() ?? "ok") + " " + (Plus.SummonNpc() ?? "ok"));
             yield return new WaitForSecondsRealtime(4f);
-            yield return StartCoroutine(Shot2("61-toys"));
+            yield return StartCoroutine(ShotThenWait("61-toys"));
 
             // item 1: a real arcade machine for the arcade screen. park it in front
             c.SetPlayerPositionAndRotation(c.GetCenterFeetPosition() + Vector3.up * 0.3f,
@@ -289,18 +289,18 @@ namespace WobblyLifePlus
             Log("arcade: " + (PlusArcade.PlaceHere() ?? "placed"));
             yield return new WaitForSecondsRealtime(2f);
             Log("near arcade " + PlusArcade.Near());
-            yield return StartCoroutine(Shot2("62-arcade-machine"));
+            yield return StartCoroutine(ShotThenWait("62-arcade-machine"));
             // the phone's new arcade tab
             mod.OpenDevice(PhoneMod.Arcade);
             yield return new WaitForSecondsRealtime(2f);
-            yield return StartCoroutine(Shot2("63-arcade-list"));
-            var ar = mod.Apps[0];
+            yield return StartCoroutine(ShotThenWait("63-arcade-list"));
+            var games = mod.Apps[0];
             // Three Dy = 1 ticks, a frame apart, followed by an Ok tick, which acts on whichever
             // entry the list has reached.
-            for (int i = 0; i < 3; i++) { ar.Tick(new Nav { Dy = 1 }); yield return null; }
-            ar.Tick(new Nav { Ok = true });
+            for (int i = 0; i < 3; i++) { games.Tick(new Nav { Dy = 1 }); yield return null; }
+            games.Tick(new Nav { Ok = true });
             yield return new WaitForSecondsRealtime(3f);
-            yield return StartCoroutine(Shot2("64-snake"));
+            yield return StartCoroutine(ShotThenWait("64-snake"));
             mod.GoBack();
             yield return null;
             mod.Close();
@@ -312,7 +312,7 @@ namespace WobblyLifePlus
             yield return new WaitForSecondsRealtime(1f);
             Log("portal: " + (PlusPortal.PlaceHere() ?? "placed"));
             yield return new WaitForSecondsRealtime(2f);
-            yield return StartCoroutine(Shot2("65-portal"));
+            yield return StartCoroutine(ShotThenWait("65-portal"));
             // stand at it: it should open the hub screen on the phone
             var portal = GameObject.Find("PLUS worlds portal");
             // GameObject.Find needs the exact name of an active object. If none is found the
@@ -320,7 +320,7 @@ namespace WobblyLifePlus
             if (portal) c.SetPlayerPositionAndRotation(portal.transform.position + Vector3.up * 0.5f, c.GetPlayerRotation(), true);
             yield return new WaitForSecondsRealtime(2f);
             Log("portal opened phone: " + mod.IsOpen + " app " + (mod.Current != null ? mod.Current.Name : "none"));
-            yield return StartCoroutine(Shot2("66-portal-worlds"));
+            yield return StartCoroutine(ShotThenWait("66-portal-worlds"));
             mod.Close();
 
             // the nether island, and its home portal to come back
@@ -328,7 +328,7 @@ namespace WobblyLifePlus
             // Indexing at 2 requires at least three entries in PlusWorld.Isles.
             Log("go " + isle.Name + ": " + (PlusWorld.Go(isle) ?? "ok"));
             yield return new WaitForSecondsRealtime(5f);
-            yield return StartCoroutine(Shot2("67-lava-map"));
+            yield return StartCoroutine(ShotThenWait("67-lava-map"));
             // step onto the freestanding return portal
             c = G.Char();
             // Teleports 0.2 units above HomePortal. The log three seconds later prints "home" when
@@ -336,7 +336,7 @@ namespace WobblyLifePlus
             c.SetPlayerPositionAndRotation(isle.HomePortal + Vector3.up * 0.2f, c.GetPlayerRotation(), true);
             yield return new WaitForSecondsRealtime(3f);
             Log("after home portal: here=" + (PlusWorld.Here != null ? PlusWorld.Here.Name : "home"));
-            yield return StartCoroutine(Shot2("68-home"));
+            yield return StartCoroutine(ShotThenWait("68-home"));
         }
     }
 }

@@ -306,18 +306,18 @@ namespace WobblyLifePlus
                 building.MapBits.Add(new Vector4(local.x, local.z, scale.x / 2f, building.MapCols.Count - 1));
             }
 
-            var col2 = o.GetComponent<Collider>();
+            var collider = o.GetComponent<Collider>();
             // Non-solid parts lose their collider entirely, which makes clouds and coins
             // pass-through.
             if (!solid)
             {
-                if (col2) UnityEngine.Object.Destroy(col2);
+                if (collider) UnityEngine.Object.Destroy(collider);
             }
-            else if (type == PrimitiveType.Cylinder && col2)
+            else if (type == PrimitiveType.Cylinder && collider)
             {
                 // Unity's cylinder primitive comes with a capsule collider, which is rounded at
                 // the ends; a mesh collider on the cylinder mesh gives flat tops to stand on.
-                UnityEngine.Object.Destroy(col2);
+                UnityEngine.Object.Destroy(collider);
                 var mc = o.AddComponent<MeshCollider>();
                 mc.sharedMesh = o.GetComponent<MeshFilter>().sharedMesh;
             }
@@ -570,9 +570,9 @@ namespace WobblyLifePlus
             var isle = Here;
             var pc = G.Char();
             if (isle == null || !pc || PhoneMod.Instance.IsOpen) return;
-            float sw = Screen.height;
-            float rad = sw * 0.151f;
-            var mid = new Vector2(sw * 0.171f, sw * 0.782f);
+            float sh = Screen.height;
+            float rad = sh * 0.151f;
+            var mid = new Vector2(sh * 0.171f, sh * 0.782f);
             var box = new Rect(mid.x - rad, mid.y - rad, rad * 2, rad * 2);
             GUI.color = new Color(0.20f, 0.55f, 0.90f, 1f);
             GUI.DrawTexture(box, Gfx.Disc);
@@ -620,9 +620,9 @@ namespace WobblyLifePlus
             GUI.DrawTexture(new Rect(me.x - 4, me.y - 4, 8, 8), Gfx.Disc);
             GUI.color = Color.white;
             var name = new GUIStyle(GUI.skin.label) { alignment = TextAnchor.MiddleCenter,
-                fontSize = Mathf.RoundToInt(sw * 0.020f), fontStyle = FontStyle.Bold };
+                fontSize = Mathf.RoundToInt(sh * 0.020f), fontStyle = FontStyle.Bold };
             // The name panel sits just above the disc and spans its width.
-            var nr = new Rect(mid.x - rad, mid.y - rad - sw * 0.04f, rad * 2, sw * 0.035f);
+            var nr = new Rect(mid.x - rad, mid.y - rad - sh * 0.04f, rad * 2, sh * 0.035f);
             Gfx.Panel(nr, new Color(0, 0, 0, 0.55f), 8f);
             GUI.Label(nr, isle.Name, name);
         }
