@@ -187,7 +187,7 @@ namespace WobblyLifePlus
             mod.Close();
             games.OnBack();
 
-            // item 2: build stuff at the player, and put up a portable pc
+            // build stuff at the player, and put up a portable pc
             {
                 // A null result is logged as "ok" and any other string as it is; the later
                 // placement, summon and travel calls are logged the same way.
@@ -272,15 +272,15 @@ namespace WobblyLifePlus
             // build toys
             mod.Close();
 
-            // item 6: toys. placed off in front of the player
+            // toys, placed off in front of the player
             for (int t = 0; t < PlusBuild.Toys.Length; t++)
                 Log("toy " + PlusBuild.Toys[t] + ": " + (PlusBuild.Toy(t) ?? "ok"));
-            // item 3: a crowd of npcs
+            // a crowd of npcs
             Log("crowd: " + (Plus.SummonNpc() ?? "ok") + " " + (Plus.SummonNpc() ?? "ok"));
             yield return new WaitForSecondsRealtime(4f);
             yield return StartCoroutine(ShotThenWait("61-toys"));
 
-            // item 1: a real arcade machine for the arcade screen. park it in front
+            // a real arcade machine for the arcade screen. park it in front
             c.SetPlayerPositionAndRotation(c.GetCenterFeetPosition() + Vector3.up * 0.3f,
                 Quaternion.Euler(0f, c.transform.eulerAngles.y + 180f, 0f), true);
             // The 180-degree turn above gets one real second to apply before PlaceHere places the
@@ -290,7 +290,7 @@ namespace WobblyLifePlus
             yield return new WaitForSecondsRealtime(2f);
             Log("near arcade " + PlusArcade.Near());
             yield return StartCoroutine(ShotThenWait("62-arcade-machine"));
-            // the phone's new arcade tab
+            // the arcade's games list
             mod.OpenDevice(PhoneMod.Arcade);
             yield return new WaitForSecondsRealtime(2f);
             yield return StartCoroutine(ShotThenWait("63-arcade-list"));
@@ -305,7 +305,7 @@ namespace WobblyLifePlus
             yield return null;
             mod.Close();
 
-            // item 5: the world hub portal
+            // the world hub portal
             yield return new WaitForSecondsRealtime(0.5f);
             c.SetPlayerPositionAndRotation(c.GetCenterFeetPosition() + Vector3.up * 0.3f,
                 Quaternion.Euler(0f, c.transform.eulerAngles.y + 90f, 0f), true);
@@ -323,7 +323,7 @@ namespace WobblyLifePlus
             yield return StartCoroutine(ShotThenWait("66-portal-worlds"));
             mod.Close();
 
-            // the nether island, and its home portal to come back
+            // Lava Island, and its home portal to come back
             var isle = PlusWorld.Isles[2];
             // Indexing at 2 requires at least three entries in PlusWorld.Isles.
             Log("go " + isle.Name + ": " + (PlusWorld.Go(isle) ?? "ok"));
