@@ -84,15 +84,14 @@ namespace WobblyLifePlus
         private void Start(int g)
         {
             game = g; score = 0; over = false; things.Clear();
-            lane = 2; hopY = 0.5f; hopVel = 0;
+            hopY = 0.5f; hopVel = 0;
             // Wobble Hop, Snake and Car Dodge get a 999 s limit, so in practice they end only when
             // the player crashes. The other games run for 30 s.
             endAt = Time.unscaledTime + ((g == 1 || g == 3 || g == 4) ? 999f : 30f);
             snake.Clear(); snake.Add(new Vector2(8, 6)); snake.Add(new Vector2(7, 6)); snake.Add(new Vector2(6, 6));
             dir = new Vector2(1, 0); apple = new Vector2(12, 6);
             // Centres the player: lane 1 of three for Car Dodge, cell 4 of the grid for
-            // Whack-a-Wobbly, and lane 2 of five otherwise. This replaces the value set three
-            // lines up.
+            // Whack-a-Wobbly, and lane 2 of five otherwise.
             lane = g == 4 ? 1 : g == 5 ? 4 : 2;
             // popAt 0 makes the first Wobbly appear on the first tick. The half-second spawnAt
             // delay gives a moment before the first coin, gate or car arrives.
