@@ -486,8 +486,8 @@ namespace WobblyLifePlus
             Event e = Event.current;
             // The hit area is wider and taller than the visible swipe bar, which is 26 by 1.2
             // units, so it is easier to hit.
-            Rect ct = new Rect(s.center.x - 20f * U, s.yMax - 6.5f * U, 40f * U, 6.5f * U);
-            if (e.type == EventType.MouseUp && e.button == 0 && ct.Contains(e.mousePosition))
+            Rect swipeHit = new Rect(s.center.x - 20f * U, s.yMax - 6.5f * U, 40f * U, 6.5f * U);
+            if (e.type == EventType.MouseUp && e.button == 0 && swipeHit.Contains(e.mousePosition))
             {
                 mod.GoHomeOrClose();
                 e.Use();
@@ -530,8 +530,8 @@ namespace WobblyLifePlus
             Event e = Event.current;
             for (int i = 0; i < apps.Count; i++)
             {
-                int c = i % cols, rr = i / cols;
-                Rect cellR = new Rect(area.x + c * cell, top + rr * rowH, cell, rowH);
+                int c = i % cols, row = i / cols;
+                Rect cellR = new Rect(area.x + c * cell, top + row * rowH, cell, rowH);
                 Rect tileR = new Rect(cellR.center.x - tile / 2f, cellR.y, tile, tile);
 
                 // Hover changes the selection only on a repaint after real mouse movement, so

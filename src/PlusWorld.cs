@@ -605,10 +605,10 @@ namespace WobblyLifePlus
                     if ((w - mid).magnitude < rad - 3f) GUI.DrawTexture(new Rect(w.x - 3, w.y - 3, 6, 6), Gfx.Disc);
                 }
             // the way home
-            Vector3 hp = isle.HomePortal - isle.Center;
-            var hw = map(hp.x, hp.z);
+            Vector3 homeLocal = isle.HomePortal - isle.Center;
+            var homeAt = map(homeLocal.x, homeLocal.z);
             GUI.color = new Color(0.4f, 1f, 0.6f);
-            GUI.DrawTexture(new Rect(hw.x - 5, hw.y - 5, 10, 10), Gfx.Ring);
+            GUI.DrawTexture(new Rect(homeAt.x - 5, homeAt.y - 5, 10, 10), Gfx.Ring);
             // you are here
             var me = map(p.x, p.z);
             // A player beyond the map's range is pinned to the rim in their direction, 6 px in, so
@@ -622,9 +622,9 @@ namespace WobblyLifePlus
             var name = new GUIStyle(GUI.skin.label) { alignment = TextAnchor.MiddleCenter,
                 fontSize = Mathf.RoundToInt(sh * 0.020f), fontStyle = FontStyle.Bold };
             // The name panel sits just above the disc and spans its width.
-            var nr = new Rect(mid.x - rad, mid.y - rad - sh * 0.04f, rad * 2, sh * 0.035f);
-            Gfx.Panel(nr, new Color(0, 0, 0, 0.55f), 8f);
-            GUI.Label(nr, isle.Name, name);
+            var nameBox = new Rect(mid.x - rad, mid.y - rad - sh * 0.04f, rad * 2, sh * 0.035f);
+            Gfx.Panel(nameBox, new Color(0, 0, 0, 0.55f), 8f);
+            GUI.Label(nameBox, isle.Name, name);
         }
     }
 }
