@@ -385,7 +385,7 @@ namespace WobblyLifePlus
             if (Current == null) { Close(); return; }
             // When OnBack returns true, the app has handled back itself and stays current.
             if (Current.OnBack()) return;                   // app keeps its own (e.g. album back to chat)
-            if (Dev == Arcade) { Close(); return; }               // the arcade's OS swipe-back: out to the game
+            if (Dev == Arcade) { Close(); return; }         // the arcade's OS swipe-back: out to the game
             Current = null;
             Tap();
         }
@@ -523,8 +523,8 @@ namespace WobblyLifePlus
                 bool up = pads.Held(id, 1);
                 bool down = pads.Held(id, 2);
                 if (left || right) continue;                  // sideways presses don't count
-                if (down && !up) pressed = Phone;                 // down alone: phone
-                else if (up && !down) pressed = Tablet;            // up alone: tablet
+                if (down && !up) pressed = Phone;             // down alone: phone
+                else if (up && !down) pressed = Tablet;       // up alone: tablet
             }
             // Releasing the D-pad, or switching between up and down mid-hold, resets the ring; on
             // a switch it then restarts for the new direction.
